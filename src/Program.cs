@@ -41,9 +41,7 @@ namespace _to4
 			    // pairs are read, so buffer[myUnitVar + 1] stays in range.
 			    while (myUnitVar < (origLenght & ~1))
 			    {
-			        // Each byte is halved before adding so the sum never exceeds 254, e.g. 255 and
-			        // 255 give 127 + 127 = 254.
-			        buffer4k[myUnitVar >> 1] = (byte)((buffer[myUnitVar] >> 1) + (buffer[myUnitVar + 1] >> 1));
+			        buffer4k[myUnitVar >> 1] = (byte)((buffer[myUnitVar] + buffer[myUnitVar + 1]) >> 1);
 			        myUnitVar += 2;
 			    }
                 origLenght >>= 1;
