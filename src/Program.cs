@@ -63,10 +63,20 @@ namespace _to4
 			            firstSample = 0x0F;
 			            clipedSampleCount++;
 			        }
+			        else if (firstSample < 0)
+			        {
+			            firstSample = 0;
+			            clipedSampleCount++;
+			        }
 
                     if (secSample > 0xF)
                     {
                         secSample = 0x0F;
+                        clipedSampleCount++;
+                    }
+                    else if (secSample < 0)
+                    {
+                        secSample = 0;
                         clipedSampleCount++;
                     }
 

@@ -26,6 +26,7 @@ namespace _to4.Tests
         [InlineData("110F110FFFFFC0C0", "1", "11FC", 0)]
         [InlineData("110F110FFFFFC0C0", "1.5", "11FF", 2)] // nibbles 15 and 12 clip at 15
         [InlineData("110F110FFFFFC0C005", "1", "11FC", 0)] // odd trailing byte is dropped
+        [InlineData("110F110FFFFFC0C0", "-1", "0000", 4)] // negative samples clip at 0
         public void ConvertAveragesPairsPacksNibblesAndCountsClips(string input, string volume, string expected, int clips)
         {
             string inPath = Path.Combine(dir, "in.raw"), outPath = Path.Combine(dir, "out.raw");
