@@ -9,7 +9,7 @@ namespace _to4
 		{
 		    byte[] buffer, result;
 
-		    int origLenght, myUnitVar;
+		    int origLenght, index;
 		    double multiplier;
 		    int clipedSampleCount = 0;
 
@@ -36,26 +36,26 @@ namespace _to4
 
 			    // Downsample to 4k
 			    byte[] buffer4k = new byte[origLenght >> 1];
-			    myUnitVar = 0;
+			    index = 0;
 			    // Odd trailing byte is dropped: 5 input bytes give 2 averaged samples. Only full
-			    // pairs are read, so buffer[myUnitVar + 1] stays in range.
-			    while (myUnitVar < (origLenght & ~1))
+			    // pairs are read, so buffer[index + 1] stays in range.
+			    while (index < (origLenght & ~1))
 			    {
-			        buffer4k[myUnitVar >> 1] = (byte)((buffer[myUnitVar] + buffer[myUnitVar + 1]) >> 1);
-			        myUnitVar += 2;
+			        buffer4k[index >> 1] = (byte)((buffer[index] + buffer[index + 1]) >> 1);
+			        index += 2;
 			    }
                 origLenght >>= 1;
 
 			    // Reduce to 4 bit sample
 			    result = new byte[origLenght >> 1];
-			    myUnitVar = 0;
-                while (myUnitVar < (origLenght & ~1))
+			    index = 0;
+                while (index < (origLenght & ~1))
                 {
                     // Get each sample
-			        var firstSample = (int)((buffer4k[myUnitVar] >> 4) * multiplier);
+			        var firstSample = (int)((buffer4k[index] >> 4) * multiplier);
 			        // The upper nibble (0..15) is scaled; with volume 1.5 a nibble of 12 becomes
 			        // 18 and is clipped to 15.
-			        var secSample = (int) ((buffer4k[myUnitVar + 1] >> 4) * multiplier);
+			        var secSample = (int) ((buffer4k[index + 1] >> 4) * multiplier);
 
                     // Clip if needed
 			        if (firstSample > 0xF)
@@ -81,9 +81,9 @@ namespace _to4
                     }
 
                     // Write 2 samples in one byte
-                    result[myUnitVar >> 1] = (byte)((firstSample << 4) | secSample);
+                    result[index >> 1] = (byte)((firstSample << 4) | secSample);
 
-                    myUnitVar += 2;
+                    index += 2;
                 }
                 origLenght >>= 1;
 
